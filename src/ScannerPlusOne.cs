@@ -114,7 +114,8 @@ namespace ScannerPlusOne
                 //Hidden scanner versions
                 interactableList = new List<PendingRevealInteractable>();
 
-                var targetPosCach = Reflection.GetFieldValue<CharacterBody>(CameraRigController.readOnlyInstancesList[0], "targetBody").footPosition;
+                var targetBody = CameraRigController.readOnlyInstancesList.Count > 0 ? Reflection.GetFieldValue<CharacterBody>(CameraRigController.readOnlyInstancesList[0], "targetBody") : null;
+                var targetPosCach = (bool)targetBody ? targetBody.footPosition : self.transform.position;
 
                 var types = typeof(ChestRevealer).Assembly.GetTypes().Where(t => typeof(IInteractable).IsAssignableFrom(t)).ToArray();
 

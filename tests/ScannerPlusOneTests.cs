@@ -79,9 +79,14 @@ namespace ScannerPlusOne.Tests
                 + "<color=#ff8019>1 equipment barrel</color> left.\n<color=#6d523b>1 shrine</color> left.\n"
                 + "<color=#005919>1 drone</color> and <color=#005919>1 turret</color> left.</color>" }, Chat.messages);
 
+            // The player is dead: the camera has no target body.
+            CameraRigController.readOnlyInstancesList[0].targetBody = null;
+            Stage.Scan(revealer);
+            Assert.Equal(new[] { Chat.messages[0], Chat.messages[0] }, Chat.messages);
+
             ScannerPlusOne.UseScannerChat.Value = false;
             Stage.Scan(revealer);
-            Assert.Single(Chat.messages);
+            Assert.Equal(2, Chat.messages.Count);
         }
 
         [Fact]
