@@ -115,7 +115,7 @@ namespace ScannerPlusOne
                 interactableList = new List<PendingRevealInteractable>();
 
                 var targetBody = CameraRigController.readOnlyInstancesList.Count > 0 ? Reflection.GetFieldValue<CharacterBody>(CameraRigController.readOnlyInstancesList[0], "targetBody") : null;
-                var targetPosCach = (bool)targetBody ? targetBody.footPosition : self.transform.position;
+                var targetPosition = (bool)targetBody ? targetBody.footPosition : self.transform.position;
 
                 var types = typeof(ChestRevealer).Assembly.GetTypes().Where(t => typeof(IInteractable).IsAssignableFrom(t)).ToArray();
 
@@ -154,12 +154,12 @@ namespace ScannerPlusOne
                                     continue;
                                 }
 
-                                float num2 = (monoBehaviour.transform.position - targetPosCach).sqrMagnitude;
+                                float sqrDistance = (monoBehaviour.transform.position - targetPosition).sqrMagnitude;
 
                                 float num3 = self.radius * self.radius;
-                                float num4 = 1f / self.pulseTravelSpeed;
+                                float secondsPerUnit = 1f / self.pulseTravelSpeed;
 
-                                float seconds = Mathf.Sqrt(num2) * num4;
+                                float seconds = Mathf.Sqrt(sqrDistance) * secondsPerUnit;
 
                                 PendingRevealInteractable pending = new PendingRevealInteractable(monoBehaviour.gameObject, Run.FixedTimeStamp.now + seconds, item);
 
@@ -198,15 +198,15 @@ namespace ScannerPlusOne
 
                         while (interactableList.Count > 0)
                         {
-                            PendingRevealInteractable val = interactableList[0];
+                            PendingRevealInteractable pending = interactableList[0];
                             
-                            if (!val.time.hasPassed)
+                            if (!pending.time.hasPassed)
                             {
                                 break;
                             }
 
-                            if ((bool)val.gameObject)
-                                createPingIndicator(val);
+                            if ((bool)pending.gameObject)
+                                createPingIndicator(pending);
                             
                             interactableList.RemoveAt(0);
                         }
@@ -220,19 +220,19 @@ namespace ScannerPlusOne
             Vector3 position = self.transform.position;
 
             float num = self.radius * self.radius;
-            float num2 = 1f / self.pulseTravelSpeed;
-            float num3 = (revealableTransform.position - position).sqrMagnitude;
-            float seconds = Mathf.Sqrt(num3) * num2;
+            float secondsPerUnit = 1f / self.pulseTravelSpeed;
+            float sqrDistance = (revealableTransform.position - position).sqrMagnitude;
+            float seconds = Mathf.Sqrt(sqrDistance) * secondsPerUnit;
             object pendingReveal = Activator.CreateInstance(typeof(ChestRevealer).GetNestedType("PendingReveal", BindingFlags.NonPublic), true);
 
             Reflection.SetFieldValue(pendingReveal, "gameObject", revealableTransform.gameObject);
             Reflection.SetFieldValue(pendingReveal, "time", Run.FixedTimeStamp.now + seconds);
             Reflection.SetFieldValue(pendingReveal, "duration", self.revealDuration);
 
-            BindingFlags removeflag = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static;
-            object val = typeof(ChestRevealer).GetField("pendingReveals", removeflag).GetValue(null);
+            BindingFlags bindingFlags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static;
+            object pendingReveals = typeof(ChestRevealer).GetField("pendingReveals", bindingFlags).GetValue(null);
             
-            Reflection.InvokeMethod(val, "Add", new object[] { pendingReveal });
+            Reflection.InvokeMethod(pendingReveals, "Add", new object[] { pendingReveal });
         }
 
         private void addTreasureInfo(ChatTreasureInfo cti, string item)
@@ -319,25 +319,25 @@ namespace ScannerPlusOne
 
         private void createPingIndicator(PendingRevealInteractable pending)
         {
-            var gameObject = pending.gameObject.GetComponent<NetworkIdentity>();
+            var networkIdentity = pending.gameObject.GetComponent<NetworkIdentity>();
             
             PingerController.PingInfo pingInfo = new PingerController.PingInfo
             {
                 active = true,
-                targetNetworkIdentity = gameObject,
-                origin = gameObject.transform.TransformPoint(gameObject.transform.position)
+                targetNetworkIdentity = networkIdentity,
+                origin = networkIdentity.transform.TransformPoint(networkIdentity.transform.position)
             };
             
-            GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/PingIndicator"));
-            PingIndicator component = gameObject2.GetComponent<PingIndicator>();
-            component.pingOwner = CharacterMaster.readOnlyInstancesList.First<CharacterMaster>().gameObject;
+            GameObject pingIndicatorObject = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/PingIndicator"));
+            PingIndicator pingIndicator = pingIndicatorObject.GetComponent<PingIndicator>();
+            pingIndicator.pingOwner = CharacterMaster.readOnlyInstancesList.First<CharacterMaster>().gameObject;
 
-            Reflection.SetFieldValue(component, "pingDuration", 1f);
+            Reflection.SetFieldValue(pingIndicator, "pingDuration", 1f);
             
-            component.pingOrigin = pingInfo.origin;
-            component.pingTarget = pingInfo.targetGameObject;
+            pingIndicator.pingOrigin = pingInfo.origin;
+            pingIndicator.pingTarget = pingInfo.targetGameObject;
             
-            this.RebuildPingOwn(component);
+            this.RebuildPingOwn(pingIndicator);
         }
 
         public void RebuildPingOwn(PingIndicator pingIndicator)
@@ -348,26 +348,26 @@ namespace ScannerPlusOne
             
             var pingOwner = base.GetComponentInParent<IDisplayNameProvider>();
             
-            ModelLocator named = null;
+            ModelLocator modelLocator = null;
             
             Reflection.SetFieldValue(pingIndicator, "pingType", PingIndicator.PingType.Interactable);
             
             pingIndicator.pingObjectScaleCurve.enabled = false;
             pingIndicator.pingObjectScaleCurve.enabled = true;
             
-            GameObject[] array = pingIndicator.defaultPingGameObjects;
-            array = pingIndicator.interactablePingGameObjects;
+            GameObject[] pingGameObjects = pingIndicator.defaultPingGameObjects;
+            pingGameObjects = pingIndicator.interactablePingGameObjects;
 
             int j = 0;
 
-            for (; j < array.Length; j++)
+            for (; j < pingGameObjects.Length; j++)
             {
-                array[j].SetActive(false);
+                pingGameObjects[j].SetActive(false);
             }
 
             if (pingIndicator.pingTarget)
             {
-                named = pingIndicator.pingTarget.GetComponent<ModelLocator>();
+                modelLocator = pingIndicator.pingTarget.GetComponent<ModelLocator>();
                 
                 if (pingOwner != null)
                 {
@@ -444,19 +444,19 @@ namespace ScannerPlusOne
                             break;
                     }
                     
-                    array = pingIndicator.interactablePingGameObjects;
+                    pingGameObjects = pingIndicator.interactablePingGameObjects;
                     
                     //Icon fix
-                    Renderer renderers;
+                    Renderer renderer;
                     
-                    for (int stc = 0; stc < array.Length; stc++)
+                    for (int i = 0; i < pingGameObjects.Length; i++)
                     {
-                        array[stc].SetActive(true);
+                        pingGameObjects[i].SetActive(true);
                     }
                     
-                    if ((bool)named)
+                    if ((bool)modelLocator)
                     {
-                        renderers = ((Component)named.modelTransform).GetComponentInChildren<Renderer>();
+                        renderer = ((Component)modelLocator.modelTransform).GetComponentInChildren<Renderer>();
                     }
 
                     interactablePingSpriteRenderer.sprite = icon;
@@ -467,7 +467,7 @@ namespace ScannerPlusOne
             Reflection.SetFieldValue(pingIndicator, "fixedTimer", Reflection.GetFieldValue<float>(pingIndicator, "pingDuration"));
         }
 
-        public void Pulse(ChestRevealer self, Type[] arr)
+        public void Pulse(ChestRevealer self, Type[] types)
         {
             Vector3 position = self.transform.position;
             
