@@ -115,7 +115,7 @@ namespace ScannerPlusOne
                 interactableList = new List<PendingRevealInteractable>();
 
                 var targetBody = CameraRigController.readOnlyInstancesList.Count > 0 ? Reflection.GetFieldValue<CharacterBody>(CameraRigController.readOnlyInstancesList[0], "targetBody") : null;
-                var targetPosition = (bool)targetBody ? targetBody.footPosition : self.transform.position;
+                var targetPosition = targetBody ? targetBody.footPosition : self.transform.position;
 
                 var types = typeof(ChestRevealer).Assembly.GetTypes().Where(t => typeof(IInteractable).IsAssignableFrom(t)).ToArray();
 
@@ -155,8 +155,6 @@ namespace ScannerPlusOne
                                 }
 
                                 float sqrDistance = (monoBehaviour.transform.position - targetPosition).sqrMagnitude;
-
-                                float num3 = self.radius * self.radius;
                                 float secondsPerUnit = 1f / self.pulseTravelSpeed;
 
                                 float seconds = Mathf.Sqrt(sqrDistance) * secondsPerUnit;
@@ -190,10 +188,8 @@ namespace ScannerPlusOne
                 {
                     var targetBody = Reflection.GetFieldValue<CharacterBody>(CameraRigController.readOnlyInstancesList[0], "targetBody");
                     
-                    if ((bool)targetBody)
+                    if (targetBody)
                     {
-                        Vector3 footPosition = targetBody.footPosition;
-
                         interactableList.Sort();
 
                         while (interactableList.Count > 0)
@@ -205,7 +201,7 @@ namespace ScannerPlusOne
                                 break;
                             }
 
-                            if ((bool)pending.gameObject)
+                            if (pending.gameObject)
                                 createPingIndicator(pending);
                             
                             interactableList.RemoveAt(0);
@@ -219,7 +215,6 @@ namespace ScannerPlusOne
         {
             Vector3 position = self.transform.position;
 
-            float num = self.radius * self.radius;
             float secondsPerUnit = 1f / self.pulseTravelSpeed;
             float sqrDistance = (revealableTransform.position - position).sqrMagnitude;
             float seconds = Mathf.Sqrt(sqrDistance) * secondsPerUnit;
@@ -330,7 +325,7 @@ namespace ScannerPlusOne
             
             GameObject pingIndicatorObject = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/PingIndicator"));
             PingIndicator pingIndicator = pingIndicatorObject.GetComponent<PingIndicator>();
-            pingIndicator.pingOwner = CharacterMaster.readOnlyInstancesList.First<CharacterMaster>().gameObject;
+            pingIndicator.pingOwner = CharacterMaster.readOnlyInstancesList.First().gameObject;
 
             Reflection.SetFieldValue(pingIndicator, "pingDuration", 1f);
             
@@ -355,14 +350,11 @@ namespace ScannerPlusOne
             pingIndicator.pingObjectScaleCurve.enabled = false;
             pingIndicator.pingObjectScaleCurve.enabled = true;
             
-            GameObject[] pingGameObjects = pingIndicator.defaultPingGameObjects;
-            pingGameObjects = pingIndicator.interactablePingGameObjects;
+            GameObject[] pingGameObjects = pingIndicator.interactablePingGameObjects;
 
-            int j = 0;
-
-            for (; j < pingGameObjects.Length; j++)
+            for (int i = 0; i < pingGameObjects.Length; i++)
             {
-                pingGameObjects[j].SetActive(false);
+                pingGameObjects[i].SetActive(false);
             }
 
             if (pingIndicator.pingTarget)
@@ -454,9 +446,9 @@ namespace ScannerPlusOne
                         pingGameObjects[i].SetActive(true);
                     }
                     
-                    if ((bool)modelLocator)
+                    if (modelLocator)
                     {
-                        renderer = ((Component)modelLocator.modelTransform).GetComponentInChildren<Renderer>();
+                        renderer = modelLocator.modelTransform.GetComponentInChildren<Renderer>();
                     }
 
                     interactablePingSpriteRenderer.sprite = icon;
@@ -470,9 +462,6 @@ namespace ScannerPlusOne
         public void Pulse(ChestRevealer self, Type[] types)
         {
             Vector3 position = self.transform.position;
-            
-            float num2 = self.radius * self.radius;
-            float num3 = 1f / self.pulseTravelSpeed;
 
             EffectManager.instance.SpawnEffect(self.pulseEffectPrefab, new EffectData
             {
@@ -483,7 +472,7 @@ namespace ScannerPlusOne
 
         private Color getColorFromHex(string hexColor)
         {
-            Color color = new Color(0, 0, 0, 1);
+            Color color;
             
             if (!hexColor.StartsWith("#")) hexColor = "#" + hexColor;
 
@@ -518,12 +507,12 @@ namespace ScannerPlusOne
         {
             if (LegacyMode.Value)
             {
-                if (cti.multishopCount != 0) cti.goldTreasureCount = cti.goldTreasureCount + (int)(cti.multishopCount / 3);
+                if (cti.multishopCount != 0) cti.goldTreasureCount = cti.goldTreasureCount + cti.multishopCount / 3;
                 Chat.AddMessage(constructTreasuresLeftStringLegacy(cti.goldTreasureCount, cti.equipmentTreasureCount, cti.lunarTreasureCount));
             }
             else
             {
-                if (cti.multishopCount != 0) cti.multishopCount = (int)(cti.multishopCount / 3);
+                if (cti.multishopCount != 0) cti.multishopCount = cti.multishopCount / 3;
                 Chat.AddMessage(constructTreasuresLeftString(cti));
             }
         }

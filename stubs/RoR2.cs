@@ -282,7 +282,6 @@ namespace RoR2.UI
         public PositionIndicator positionIndicator;
         public Behaviour pingObjectScaleCurve;
         public Behaviour pingText;
-        public GameObject[] defaultPingGameObjects;
         public GameObject[] interactablePingGameObjects;
         public Color interactablePingColor = new Color(1f, 0.8f, 0.2f, 1f);
 
@@ -297,7 +296,6 @@ namespace RoR2.UI
             positionIndicator = new GameObject("PositionIndicator").AddComponent<PositionIndicator>();
             pingObjectScaleCurve = new GameObject("PingObjectScaleCurve").AddComponent<Behaviour>();
             pingText = new GameObject("PingText").AddComponent<Behaviour>();
-            defaultPingGameObjects = new[] { new GameObject("DefaultPing") };
             interactablePingGameObjects = new[] { new GameObject("InteractablePingSprite") };
             interactablePingGameObjects[0].AddComponent<SpriteRenderer>();
             instancesList.Add(this);
