@@ -436,8 +436,6 @@ namespace ScannerPlusOne
                             break;
                     }
                     
-                    pingGameObjects = pingIndicator.interactablePingGameObjects;
-                    
                     //Icon fix
                     Renderer renderer;
                     
